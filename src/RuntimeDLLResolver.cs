@@ -20,14 +20,14 @@ namespace sccmutilities
             RegistryKey RegKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\ConfigMgr10\Setup");
             if (RegKey != null)
             {
-                SCCMInstallPath = RegKey.GetValue("UI Installation Directory").ToString();
+                SCCMInstallPath = RegKey.GetValue("UI Installation Directory")?.ToString();
             }
             else
             {
               RegKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\ConfigMgr10\setup");
               if (RegKey != null)
                 {
-                    SCCMInstallPath = RegKey.GetValue("UI Installation Directory").ToString();
+                    SCCMInstallPath = RegKey.GetValue("UI Installation Directory")?.ToString();
                 }
 
                 else
@@ -35,14 +35,14 @@ namespace sccmutilities
                     RegKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\ConfigMgr\Setup");
                     if (RegKey != null)
                     {
-                        SCCMInstallPath = RegKey.GetValue("UI Installation Directory").ToString();
+                        SCCMInstallPath = RegKey.GetValue("UI Installation Directory")?.ToString();
                     }
                     else
                     {
                         RegKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\ConfigMgr\setup");
                         if (RegKey != null)
                         {
-                            SCCMInstallPath = RegKey.GetValue("UI Installation Directory").ToString();
+                            SCCMInstallPath = RegKey.GetValue("UI Installation Directory")?.ToString();
                         }
                     }
                 }

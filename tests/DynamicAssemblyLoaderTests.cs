@@ -22,7 +22,6 @@ namespace sccmutilities.tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
         }
 
-        // A console folder whose bin/ holds these assemblies, recorded under setupKey alone.
         static String InstallConsole(String setupKey, params String[] files)
         {
             String console = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -49,6 +48,8 @@ namespace sccmutilities.tests
             Assert.Equal(Path.Combine(bin, "AdminUI.WqlQueryEngine.dll"), Assembly.Load("AdminUI.WqlQueryEngine").Location);
             Assert.Equal(Path.Combine(bin, "Microsoft.ConfigurationManagement.exe"), Assembly.Load("Microsoft.ConfigurationManagement").Location);
             Assert.Throws<FileNotFoundException>(() => Assembly.Load("AdminUI.NotInstalled"));
+            Registry.LocalMachine.CreateSubKey(SetupKeys[0]).DeleteValue("UI Installation Directory");
+            Assert.True(new DynamicAssemblyLoader().CreateAppDomain(null));
         }
 
         [Theory]

@@ -1,5 +1,5 @@
 // Stand-in for the Configuration Manager console, which installs only on Windows: its bin/ is laid out
-// like the console's, and run once it records its install folder as console setup does.
+// like the console's, and run once it records its folder as setup does.
 using System;
 using System.IO;
 using System.Reflection;
