@@ -71,7 +71,7 @@ namespace sccmutilities
             try {
                 String path = string.Empty;
                 String[] assemblyName = args.Name.Split(',');
-                if (assemblyName[0].Trim().ToString().Equals("Microsoft.ConfigurationManagement", StringComparison.InvariantCultureIgnoreCase))
+                if (assemblyName[0].Trim().Equals("Microsoft.ConfigurationManagement", StringComparison.InvariantCultureIgnoreCase))
                 {
                     path = Path.Combine(Path.Combine(SCCMInstallPath, "bin"), assemblyName[0].Trim() + ".exe");
                 }
